@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using ComponentOwl.EmailSubmit;
 using Xunit;
 
@@ -14,6 +19,42 @@ namespace ComponentOwl.EmailSubmit.Tests
         {
             // Without the argument check, Main would read a third argument that isn't there
             Assert.Equal(0, Program.Main(new[] { "Ann", "ann@example.com" }));
+        }
+
+        [Fact]
+        public async Task MainPostsTheFormToTheVendorsServer()
+        {
+            // A listener on this machine that answers 200, used as the proxy
+            int port = FreePort();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://+:" + port + "/");
+            listener.Start();
+            Task<string> received = Task.Run(async () =>
+            {
+                HttpListenerContext context = await listener.GetContextAsync();
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+                return (context.Request.HttpMethod + " " + context.Request.RawUrl + " " + body);
+            });
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+
+            Assert.Equal(0, Program.Main(new[] { "Ann", "ann@example.com", "y" }));
+            Assert.True(await Task.WhenAny(received, Task.Delay(10000)) == received, "nothing was sent");
+            Assert.Equal("POST http://x.vendor.example/activate/to-do-desklist "
+                + "emailaddress=ann%40example.com&firstname=Ann&fullcourse=true", await received);
+            listener.Stop();
+        }
+
+        /// <summary>
+        /// A port on 127.0.0.1 where nothing listens.
+        /// </summary>
+        static int FreePort()
+        {
+            TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            tcp.Stop();
+            return (port);
         }
     }
 }

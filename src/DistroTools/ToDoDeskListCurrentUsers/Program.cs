@@ -106,6 +106,9 @@ namespace ComponentOwl.EmailSubmit
                 // Write the data to the request stream.
                 newStream.Write(byte1, 0, byte1.Length);
                 newStream.Close();
+
+                // Send the request and wait for the server's answer
+                myWebRequest1.GetResponse().Close();
                 return (true);
             }
             catch (WebException)
