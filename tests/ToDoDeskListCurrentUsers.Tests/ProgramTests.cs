@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Versioning;
 using System.Threading.Tasks;
 using ComponentOwl.EmailSubmit;
 using Xunit;
@@ -43,6 +44,26 @@ namespace ComponentOwl.EmailSubmit.Tests
             Assert.Equal("POST http://x.vendor.example/activate/to-do-desklist "
                 + "emailaddress=ann%40example.com&firstname=Ann&fullcourse=true", await received);
             listener.Stop();
+        }
+
+        [Fact]
+        [SupportedOSPlatform("linux")]
+        public async Task UnreachableServerOpensTheRegistrationPage()
+        {
+            // An xdg-open first on PATH that records the address it was asked to open
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            string opened = Path.Combine(folder, "opened");
+            string xdgOpen = Path.Combine(folder, "xdg-open");
+            File.WriteAllText(xdgOpen, "#!/bin/sh\necho \"$1\" > " + opened + ".part && mv " + opened + ".part " + opened + "\n");
+            File.SetUnixFileMode(xdgOpen, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + FreePort());
+
+            Assert.True(Program.SendEmailAdddressToComponentOwl("ann@example.com", "Ann Lee", false));
+            for (int i = 0; i < 100 && !File.Exists(opened); i++)
+                await Task.Delay(100);
+            Assert.Equal("http://www.vendor.example/activate/to-do-desklist?email=ann%40example.com&firstname=Ann+Lee&fullcourse=no\n",
+                File.ReadAllText(opened));
         }
 
         /// <summary>
