@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Versioning;
 using System.Threading.Tasks;
-using ComponentOwl.EmailSubmit;
 using Xunit;
 
 namespace ComponentOwl.EmailSubmit.Tests
