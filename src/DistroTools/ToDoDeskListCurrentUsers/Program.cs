@@ -86,29 +86,29 @@ namespace ComponentOwl.EmailSubmit
                 // Create POST data and convert it to a byte array.
                 string strPostData = sb.ToString();
                 System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-                byte[] byte1 = encoding.GetBytes(strPostData);
+                byte[] postBytes = encoding.GetBytes(strPostData);
 
                 // Prepare web request...
-                WebRequest myWebRequest1 = WebRequest.Create(PostURL);
+                WebRequest webRequest = WebRequest.Create(PostURL);
 
                 // Turn off Proxy on every other try
                 if (Tries % 2 == 1)
-                    myWebRequest1.Proxy = null;
+                    webRequest.Proxy = null;
 
                 // Construct new HttpWebRequest
-                myWebRequest1.Method = "POST";
-                myWebRequest1.ContentType = "application/x-www-form-urlencoded";
-                myWebRequest1.ContentLength = byte1.Length;
+                webRequest.Method = "POST";
+                webRequest.ContentType = "application/x-www-form-urlencoded";
+                webRequest.ContentLength = postBytes.Length;
 
                 // Get the request stream.
-                Stream newStream = myWebRequest1.GetRequestStream();
+                Stream newStream = webRequest.GetRequestStream();
 
                 // Write the data to the request stream.
-                newStream.Write(byte1, 0, byte1.Length);
+                newStream.Write(postBytes, 0, postBytes.Length);
                 newStream.Close();
 
                 // Send the request and wait for the server's answer
-                myWebRequest1.GetResponse().Close();
+                webRequest.GetResponse().Close();
                 return (true);
             }
             catch (WebException)
