@@ -85,8 +85,7 @@ namespace ComponentOwl.EmailSubmit
 
                 // Create POST data and convert it to a byte array.
                 string strPostData = sb.ToString();
-                System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-                byte[] postBytes = encoding.GetBytes(strPostData);
+                byte[] postBytes = Encoding.ASCII.GetBytes(strPostData);
 
                 // Prepare web request...
                 WebRequest webRequest = WebRequest.Create(PostURL);
